@@ -283,16 +283,15 @@ namespace hs_client_quad_ajax
                             {
                                 case "display":
                                     int val = 0;
-                                    // Each missing or non-numeric attribute sets its value to 0,
-                                    // not the default, so an empty attribute collapses that
-                                    // dimension.
-                                    int.TryParse(reader.GetAttribute("left"), out val);
+                                    // A missing or non-numeric attribute keeps that dimension's
+                                    // default.
+                                    if (int.TryParse(reader.GetAttribute("left"), out val))
                                     displayLeft = val;
-                                    int.TryParse(reader.GetAttribute("top"), out val);
+                                    if (int.TryParse(reader.GetAttribute("top"), out val))
                                     displayTop = val;
-                                    int.TryParse(reader.GetAttribute("width"), out val);
+                                    if (int.TryParse(reader.GetAttribute("width"), out val))
                                     displayWidth = val;
-                                    int.TryParse(reader.GetAttribute("height"), out val);
+                                    if (int.TryParse(reader.GetAttribute("height"), out val))
                                     displayHeight = val;
                                     break;
                             }
@@ -337,9 +336,8 @@ namespace hs_client_quad_ajax
 									if (!int.TryParse(reader.GetAttribute("refresh"), out val))
 									{
 										// "reconnect" is read only when "refresh" is missing or
-										// not a number; a failed TryParse sets val to 0, which the
-										// range check then turns into 720.
-										int.TryParse(reader.GetAttribute("reconnect"), out val);
+										// not a number; when neither parses, val is -1 again.
+										if (!int.TryParse(reader.GetAttribute("reconnect"), out val)) val = -1;
 									}
 									if (val != -1)
 									{

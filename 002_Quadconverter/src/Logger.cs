@@ -23,6 +23,7 @@ namespace Quadconverter
 			Floor,
 			Room,
 			Device,
+			Function,
 			Menu,
 			Plugin,
 			MyTouchButton,

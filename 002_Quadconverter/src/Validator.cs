@@ -124,7 +124,7 @@ namespace Quadconverter
 							}
 							if (u2.Caption == u.Caption)
 							{
-								Logger.LogError("Bezeichnung '" + u.Name + "' für Benutzer wurde mehrfach vergeben", Logger.ErrorType.Warning, "kfmultipleusername", Logger.ItemType.User, u.ID);
+								Logger.LogError("Bezeichnung '" + u.Caption + "' für Benutzer wurde mehrfach vergeben", Logger.ErrorType.Warning, "kfmultipleusername", Logger.ItemType.User, u.ID);
 							}
 						}
 					}
@@ -360,7 +360,7 @@ namespace Quadconverter
 					if (function.FunctionDevices != null) {
 						foreach (FunctionDevice fd in function.FunctionDevices) {
 							if (Device.GetDeviceByID(fd.DeviceID, devices) == null) {
-								Logger.LogError("Konnte Gerät '" + fd.ID + "' für Funktion '" + function.Caption + "' nicht finden.", Logger.ErrorType.Fatal, "kffundevnf", Logger.ItemType.Floor, function.ID);
+								Logger.LogError("Konnte Gerät '" + fd.DeviceID + "' für Funktion '" + function.Caption + "' nicht finden.", Logger.ErrorType.Fatal, "kffundevnf", Logger.ItemType.Function, function.ID);
 								allOk = false;
 							}
 						}
@@ -615,9 +615,9 @@ namespace Quadconverter
 						if (usedUsergroups != null)
 							foreach (var usedUsergroup in usedUsergroups)
 							{
-								// Treats menu.UserGroups as a mask and the group ID as bits that
-								// must all be set in it.
-								var isInGroup = (menu.UserGroups & usedUsergroup.ID) == usedUsergroup.ID;
+								// Bit j-1 of menu.UserGroups marks group j, as for plug-in
+								// instances.
+								var isInGroup = (menu.UserGroups & (2L << (int)usedUsergroup.ID - 1) / 2L) > 0;
 								if (isInGroup)
 								{
 									// Browser 0 counts as IE as well, so a used group with no

@@ -285,14 +285,10 @@ namespace hs_client_quad_ajax
                                     int val = 0;
                                     // A missing or non-numeric attribute keeps that dimension's
                                     // default.
-                                    if (int.TryParse(reader.GetAttribute("left"), out val))
-                                    displayLeft = val;
-                                    if (int.TryParse(reader.GetAttribute("top"), out val))
-                                    displayTop = val;
-                                    if (int.TryParse(reader.GetAttribute("width"), out val))
-                                    displayWidth = val;
-                                    if (int.TryParse(reader.GetAttribute("height"), out val))
-                                    displayHeight = val;
+                                    if (int.TryParse(reader.GetAttribute("left"), out val)) displayLeft = val;
+                                    if (int.TryParse(reader.GetAttribute("top"), out val)) displayTop = val;
+                                    if (int.TryParse(reader.GetAttribute("width"), out val)) displayWidth = val;
+                                    if (int.TryParse(reader.GetAttribute("height"), out val)) displayHeight = val;
                                     break;
                             }
                         }

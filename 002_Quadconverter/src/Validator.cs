@@ -272,17 +272,16 @@ namespace Quadconverter
 			Logger.LogInfo("START validate rooms");
 			if (rooms != null && rooms.Count > 0)
 			{
-				// Holds room IDs despite the name; room IDs are checked for duplicates only among
-				// rooms.
-				List<long> floorIDs = new List<long>();
+				// Room IDs are checked for duplicates only among rooms.
+				List<long> roomIDs = new List<long>();
 				foreach (Room r in rooms)
 				{
 					// Check same room id:
-					if (floorIDs.Contains(r.ID)) {
+					if (roomIDs.Contains(r.ID)) {
 						Logger.LogError("RaumID (" + r.ID + ") ist doppelt.", Logger.ErrorType.Fatal, "kfdoubroom", Logger.ItemType.Room, r.ID);
 						allOk = false;
 					}
-					floorIDs.Add(r.ID);
+					roomIDs.Add(r.ID);
 					// Check parent floors:
 					if (null == Floor.GetFloorByID(r.FloorID, floors))
 					{

@@ -22,7 +22,7 @@ namespace Quadconverter
 			bool b = false;
 			Logger.LogInfo("START Validation");
 
-			if (Validate(Quadconverter.OutputFiles.Devices.Instances, Quadconverter.OutputFiles.BuildingStructure.Floors, Quadconverter.OutputFiles.BuildingStructure.Rooms, Quadconverter.OutputFiles.Templates.Availables, Quadconverter.Datatypes.Users.Instances, Quadconverter.Datatypes.Usergroups.Instances, Quadconverter.Datatypes.Terminals.Instances))
+			if (Validate(Devices.Instances, BuildingStructure.Floors, BuildingStructure.Rooms, Templates.Availables, Users.Instances, Usergroups.Instances, Terminals.Instances))
 			{
 				Logger.LogInfo("Validation OK");
 				b = true;
@@ -234,7 +234,7 @@ namespace Quadconverter
 					if (0 == f.ParentID)
 					{
 						// Root-search
-						if (Floor.GetFloorByID(f.ID, Quadconverter.OutputFiles.BuildingStructure.RootFloors) == null)
+						if (Floor.GetFloorByID(f.ID, BuildingStructure.RootFloors) == null)
 						{
 							Logger.LogError("Floor " + f + ": Elternfloor nicht registriert", Logger.ErrorType.Fatal, "kffloopar", Logger.ItemType.Floor, f.ID);
 							allOk = false;
@@ -389,10 +389,9 @@ namespace Quadconverter
 							}
 							break;
 						case Menu.MenuListEnum.FUNCTION:
-							long Id = m.FunctionID;
 							// Function IDs are looked up as strings, so the numeric ID is
 							// converted first.
-							if (null == Function.GetFunctionByID(Id.ToString(), Functions.Instances)) {
+							if (null == Function.GetFunctionByID(m.FunctionID.ToString(), Functions.Instances)) {
 								Logger.LogError("Menu " + m + ": Funktion nicht gefunden.", Logger.ErrorType.Fatal, "kfmenufunc", Logger.ItemType.Menu, m.ID);
 								allOk = false;
 							}
@@ -446,8 +445,7 @@ namespace Quadconverter
 							}
 							break;
 						case Menu.ActionMode.FUNCTION:
-							long Id = m.SecondFunction;
-							if (null == Function.GetFunctionByID(Id.ToString(), Functions.Instances)) {
+							if (null == Function.GetFunctionByID(m.SecondFunction.ToString(), Functions.Instances)) {
 								Logger.LogError("Menu " + m + ": Gewerk für langen Tastendruck nicht gefunden.", Logger.ErrorType.Fatal, "kfmenufunc", Logger.ItemType.Menu, m.ID);
 								allOk = false;
 							}
@@ -676,8 +674,7 @@ namespace Quadconverter
 								{
 									if (r.NodeType == XmlNodeType.Element)
 									{
-										var ele = r.Name;
-										switch (ele)
+										switch (r.Name)
 										{
 											case "settings":
 												// A missing or unparsable use_ie gives false; if

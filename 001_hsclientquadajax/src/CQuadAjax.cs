@@ -184,17 +184,17 @@ namespace hs_client_quad_ajax
 							webBrowser.Navigate(uri);
 						}
 					}
-					catch (ObjectDisposedException ex1)
+					catch (ObjectDisposedException ex)
 					{
-						CLog.logError(GetType().FullName, ex1);
+						CLog.logError(GetType().FullName, ex);
 					}
-					catch (InvalidOperationException ex2)
+					catch (InvalidOperationException ex)
 					{
-						CLog.logError(GetType().FullName, ex2);
+						CLog.logError(GetType().FullName, ex);
 					}
-					catch (System.Security.SecurityException ex3)
+					catch (System.Security.SecurityException ex)
 					{
-						CLog.logError(GetType().FullName, ex3);
+						CLog.logError(GetType().FullName, ex);
 					}
 					catch (Exception ex)
 					{
@@ -254,13 +254,13 @@ namespace hs_client_quad_ajax
                 if (webBrowser != null) webBrowser.Refresh(noCache);
                 if (chromiumBrowser != null) chromiumBrowser.Reload(noCache);
             }
-            catch (ObjectDisposedException ex1)
+            catch (ObjectDisposedException ex)
             {
-                CLog.logError(GetType().FullName, ex1);
+                CLog.logError(GetType().FullName, ex);
             }
-            catch (InvalidOperationException ex2)
+            catch (InvalidOperationException ex)
             {
-                CLog.logError(GetType().FullName, ex2);
+                CLog.logError(GetType().FullName, ex);
             }
         }
 

@@ -19,20 +19,20 @@ namespace Quadconverter
 		internal static bool Validate()
 		{
 			// Becomes true only when every fatal check in the overload below passes.
-			bool b = false;
+			bool isValid = false;
 			Logger.LogInfo("START Validation");
 
 			if (Validate(Devices.Instances, BuildingStructure.Floors, BuildingStructure.Rooms, Templates.Availables, Users.Instances, Usergroups.Instances, Terminals.Instances))
 			{
 				Logger.LogInfo("Validation OK");
-				b = true;
+				isValid = true;
 			}
 			else
 			{
 				Logger.LogInfo("Validation FAILED");
 			}
 
-			return b;
+			return isValid;
 		}
 
 		private static bool Validate(ICollection<Device> devices, ICollection<Floor> floors, ICollection<Room> rooms, ICollection<Template> templates, ICollection<User> users, ICollection<Usergroup> usergroups, ICollection<Terminal> terminals)
@@ -711,10 +711,10 @@ namespace Quadconverter
 			{
 				xmlDocument.Load(filename);
 			}
-			catch (Exception E)
+			catch (Exception ex)
 			{
 				// Loading checks only that the XML is well formed; no schema is applied.
-				Logger.LogError("XML-Datei '" + filename + "' ist ungültig (" + E.ToString() + ")", Logger.ErrorType.Fatal, "kfxmlval", Logger.ItemType.None, 0);
+				Logger.LogError("XML-Datei '" + filename + "' ist ungültig (" + ex.ToString() + ")", Logger.ErrorType.Fatal, "kfxmlval", Logger.ItemType.None, 0);
 				return false;
 			}
 

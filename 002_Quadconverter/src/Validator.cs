@@ -514,9 +514,8 @@ namespace Quadconverter
 									{
 										// Bit j-1 of UserGroups marks group j: (2L << j-1)/2
 										// equals 1L << (j-1), e.g. j=3 gives (2<<2)/2 = 4. Index 0
-										// evaluates 2L << -1, which shifts by 63 and wraps
-										// negative, so slot 0 is never read; the report loop
-										// starts at 1.
+										// evaluates 2L << -1, a shift by 63 that gives 0, so slot
+										// 0 stays 0; the report loop starts at 1.
 										groupCount[j] += ((inst.UserGroups & (2L << j - 1) / 2L) > 0) ? 1 : 0;
 									}
 							}
